@@ -106,7 +106,7 @@ class Program
 
         if (Jan1WeekDay >= 1 && Jan1WeekDay <= 5)
         {
-            FirstMondayOfFirstWeek = Jan1st;
+            FirstMondayOfFirstWeek = Jan1st.AddDays(-Jan1WeekDay);
         }
 
         int daysSinceFirstMonday = (date - FirstMondayOfFirstWeek).Days;

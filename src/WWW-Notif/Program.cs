@@ -83,10 +83,10 @@ class Program
         DateTime CurrentDate = DateTime.Now.Date;
         String CurrentDateString = DateTime.Now.ToString("yyyy-MM-dd");
         int CurrentWorkWeek = GetWorkWeekNumber(CurrentDate);
-        int CurrentSpeechWeekday = (int)DateTime.Now.DayOfWeek;
+        int CurrentWeekday = (int)DateTime.Now.DayOfWeek;
 
         MessageBox.Show(
-            "Today is " + CurrentDateString + "\nCurrent Work Week: " + CurrentWorkWeek + "." + CurrentSpeechWeekday,
+            "Today is " + CurrentDateString + "\nCurrent Work Week: " + CurrentWorkWeek + "." + CurrentWeekday,
             "Welcome back!"
         );
 

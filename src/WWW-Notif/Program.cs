@@ -102,15 +102,15 @@ class Program
         int Jan1WeekDay = (int)Jan1st.DayOfWeek;
         int Jan1DayOffset = (7 - Jan1WeekDay) % 7;
 
-        DateTime FirstMondayOfFirstWeek = Jan1st.AddDays(Jan1DayOffset);
+        DateTime FirstSundayOfFirstWeek = Jan1st.AddDays(Jan1DayOffset);
 
         if (Jan1WeekDay >= 1 && Jan1WeekDay <= 5)
         {
-            FirstMondayOfFirstWeek = Jan1st.AddDays(-Jan1WeekDay);
+            FirstSundayOfFirstWeek = Jan1st.AddDays(-Jan1WeekDay);
         }
 
-        int daysSinceFirstMonday = (date - FirstMondayOfFirstWeek).Days;
-        int weekNumber = daysSinceFirstMonday / 7 + 1;
+        int daysSinceFirstSunday = (date - FirstSundayOfFirstWeek).Days;
+        int weekNumber = daysSinceFirstSunday / 7 + 1;
 
         return weekNumber;
     }

@@ -110,8 +110,7 @@ class Program
         }
 
         int daysSinceFirstSunday = (date - FirstSundayOfFirstWeek).Days;
-        int weekNumber = daysSinceFirstSunday / 7 + 1;
 
-        return weekNumber;
+        return daysSinceFirstSunday / 7 + 1;
     }
 }
